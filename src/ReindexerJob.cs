@@ -6,6 +6,7 @@
  * these fields must be set before it is called.
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using EPiServer.BaseLibrary.Scheduling;
 using EPiServer.PlugIn;
@@ -20,7 +21,7 @@ namespace ZensaRia.SoftLinkReIndexer
     public partial class ReindexerJob : JobBase
     {
         /// <summary>
-        /// Only Stop sets this flag; Execute itself never reads it.
+        /// Only Stop sets this flag; CheckPages reads it once a page.
         /// </summary>
         private bool _stopSignaled;
         private ContentSoftLinkIndexer _contentSoftLinkIndexer;
@@ -86,6 +87,36 @@ namespace ZensaRia.SoftLinkReIndexer
             }
         }
 
-       
+        /// <summary>
+        /// Re-indexes this page and all under it in each of _allLanguages; returns the errors.
+        /// </summary>
+        private string CheckPages(PageData startPage)
+        {
+            string errorMessages = "";
+            Stack<PageData> pages = new([startPage]);
+            while (pages.Count > 0 && !_stopSignaled)
+            {
+                PageData page = pages.Pop();
+                _pageCount++;
+                foreach (PageData branch in _contentRepository.GetLanguageBranches(page.ContentLink).IntersectBy(_allLanguages.Select(language => language.LanguageBranch), branch => branch.LanguageBranch))
+                {
+                    try
+                    {
+                        IList<Uri> links = _contentSoftLinkIndexer.GetLinks(branch);
+                        _contentSoftLinkRepository.Save(branch.ContentLink, branch.LanguageBranch, links);
+                        _linkCount += links.Count;
+                    }
+                    catch (Exception e)
+                    {
+                        errorMessages += String.Format("{0} ({1}): {2}\n", branch.Name, branch.LanguageBranch, e.Message);
+                    }
+                }
+                foreach (PageData child in _contentRepository.GetChildren(page.ContentLink))
+                {
+                    pages.Push(child);
+                }
+            }
+            return _stopSignaled ? errorMessages + "Job was stopped." : errorMessages;
+        }
     }
 }
