@@ -72,9 +72,7 @@ namespace ZensaRia.SoftLinkReIndexer
 
             OnStatusChanged(String.Format("Starting execution of {0}", this.GetType()));
 
-            // The empty value is at once replaced by the result of CheckPages.
-            string errorMessages = "";
-            errorMessages = CheckPages(DataFactory.Instance.GetPage(ContentReference.StartPage));
+            string errorMessages = CheckPages(DataFactory.Instance.GetPage(ContentReference.StartPage));
             // A null or empty string means success; any other text is returned as the status
             // instead of the counts.
             if (String.IsNullOrEmpty(errorMessages))
